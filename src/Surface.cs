@@ -34,6 +34,19 @@ namespace CyvaRex
         const int ANNOTATE_INTERIOR = 16;
         const int ANNOTATE_ISLANDS = 32;
 
+        /// <summary>
+        /// The feature types that SurfaceList.GetDescriptiveFeatureText names, valued as
+        /// SurfaceConstants' feature definition values.
+        /// </summary>
+        public enum FeatureType
+        {
+            RandomSpot = SurfaceConstants.DTM_GROUP_SPOT,
+            BreakLine = SurfaceConstants.DTM_BREAKLINE,
+            Island = SurfaceConstants.DTM_ISLAND,
+            ExteriorBoundary = SurfaceConstants.DTM_EXTERIOR_BOUNDARY,
+            HoleBoundary = SurfaceConstants.DTM_INTERIOR_BOUNDARY
+        }
+
         int uid = 0;
         string name = "";
         string description = "";
@@ -378,7 +391,7 @@ namespace CyvaRex
         }  // end OpenByFile
 
         /// <summary>
-        /// pointOrder 1 writes "y x z", 3 writes "id y x z" and 4 writes "id x y z". Any other
+        /// pointOrder 1 writes "y x z", 2 writes "x y z", 3 writes "id y x z" and 4 writes "id x y z". Any other
         /// value leaves line unchanged. "N2" gives two decimals with the current culture's group
         /// separators. For example, 1234.5 becomes "1,234.50" in an en-US culture.
         /// </summary>
@@ -394,7 +407,7 @@ namespace CyvaRex
                     line = yPointStr + " " + xPointStr + " " + zPointStr ;
                     break;
                 case 2:
-                    line = xPointStr + " " + point.y + " " + zPointStr;
+                    line = xPointStr + " " + yPointStr + " " + zPointStr;
                     break;
                 case 3:
                     line = id + " " + yPointStr + " " + xPointStr + " " + zPointStr;
@@ -1280,8 +1293,7 @@ namespace CyvaRex
 
             UpdateDTMFeatureCounts();
             TimeSpan diff = triangleEndDateTime - triangleStartDateTime;
-            // Only the Seconds component of the elapsed TimeSpan is stored.
-            triangulationSecs = diff.Seconds;
+            triangulationSecs = diff.TotalSeconds;
 
             // Both flags are set so Save writes the .tind and the .tin. The .tin save then clears
             // the geometry flag and releases the DTM.
