@@ -8,8 +8,8 @@ using CyvaRex;
 namespace CyvaRex.Example
 {
     /// <summary>
-    /// Builds two surfaces in a folder (the argument, or a new temporary one), saves them, and
-    /// reads the folder back.
+    /// Builds two surfaces in a folder (the argument, or a new temporary one), saves them, reads
+    /// the folder back, and triangulates one.
     /// </summary>
     class Program
     {
@@ -49,6 +49,15 @@ namespace CyvaRex.Example
                 surface.GetBreaklines(ref breaklines, folder);
                 Console.WriteLine("{0}: {1} spots, {2} breaklines", surface.Name, spots.Count, breaklines.Count);
             }
+
+            Surface loadedGround = loaded.GetSurfaceReferenceByName("Ground");
+            string error = "";
+            loadedGround.Triangulate(ref error, folder);
+            Console.WriteLine("Ground: {0} triangles; elevation at (25, 50): {1}", loadedGround.TriangleCount,
+                loaded.GetElevationFromSurface(folder, "Ground", 25, 50));
+            ArrayList contours = new ArrayList();
+            loadedGround.GetContours(ref contours, folder);
+            Console.WriteLine("Ground: {0} contours, one every {1}", contours.Count, loadedGround.ContourInterval);
         }
     }
 }
