@@ -301,7 +301,7 @@ namespace Bentley.Civil.DTM
                 for (int k = 0; k < 3; k++)
                 {
                     Coordinate c = triangle.Coordinates[k];
-                    corners[k] = new DPoint3d(c.X, c.Y, double.IsNaN(c.Z) ? ZAlongLines(lines, c) : c.Z);
+                    corners[k] = new DPoint3d(c.X, c.Y, distinct.Contains(new Coordinate(c.X, c.Y)) ? c.Z : ZAlongLines(lines, c));
                 }
                 Triangles.Add(corners);
             }
@@ -347,8 +347,8 @@ namespace Bentley.Civil.DTM
         }
 
         /// <summary>
-        /// The z of a point that the triangulation put on a line, interpolated along the nearest
-        /// segment.
+        /// The z of a point that the triangulation put on a line (its own z is NaN or another
+        /// point's), interpolated along the nearest segment.
         /// </summary>
         static double ZAlongLines(List<LineString> lines, Coordinate c)
         {

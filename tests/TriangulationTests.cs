@@ -87,6 +87,17 @@ namespace CyvaRex.Tests
         }
 
         [Fact]
+        public void BreaklineIsKeptAsEdgesWithItsOwnHeights()
+        {
+            Surface s = Add("Ground");
+            s.AddSpotFeature(Points(0, 0, 0, 100, 0, 0, 100, 100, 0, 0, 100, 0, 50, 60, 3, 50, 40, 3), dir);
+            s.AddFeatureByPointString(Points(1, 50, 10, 99, 50, 20), DTMFeatureType.Breakline, dir);
+            string error = null;
+            Assert.True(s.Triangulate(ref error, dir));
+            Assert.Equal(15.0, s.DrapeToGetElevation(dir, 50, 50), 9);
+        }
+
+        [Fact]
         public void ProfileGivesDrapedPointsAndTheHighestElevation()
         {
             Plane("Ground");
