@@ -290,6 +290,9 @@ namespace CyvaRex
                 catch (System.Exception ex)
                 {
                     string mess = ex.Message;
+                    // The write may have failed after SaveMetaData cleared the flags, so they are set again.
+                    this.geometryDataHasChanged = retVal;
+                    this.metaDataHasChanged = true;
                     return false;
                 }  
             }
@@ -313,7 +316,8 @@ namespace CyvaRex
 
         /// <summary>
         /// If nothing is loaded, this first loads the file it is about to overwrite. If that load
-        /// fails, nothing is written and no exception reaches the caller.
+        /// fails, nothing is written and no exception reaches the caller. A failed write sets the
+        /// geometry flag again and is thrown to the caller.
         /// </summary>
         public void SaveDTMData(string fileName)
         {
@@ -335,6 +339,8 @@ namespace CyvaRex
                 catch (System.Exception ex)
                 {
                     string mess = ex.Message;
+                    geometryDataHasChanged = true;
+                    throw;
                 }
             }
         }
@@ -349,8 +355,14 @@ namespace CyvaRex
             XmlSerializer serializer = new XmlSerializer(this.GetType());
             GeometryHasChanged = false;
             MetaDataHasChanged = false;
-            serializer.Serialize(writer, this);
-            writer.Close();
+            try
+            {
+                serializer.Serialize(writer, this);
+            }
+            finally
+            {
+                writer.Close();
+            }
         }
 
         private void OpenByFile(string fileName)
@@ -360,7 +372,7 @@ namespace CyvaRex
 
         /// <summary>
         /// A missing file returns false and leaves dtm as it was, so a null dtm stays null.
-        /// DTM.Import replaces any DTM created just above.
+        /// DTM.Import replaces any DTM created just above, which is then disposed.
         /// </summary>
         private bool OpenByFile(ref DTM dtm, string fileName)
         {
@@ -376,7 +388,9 @@ namespace CyvaRex
 
             try
             {
-                dtm = DTM.Import(fileName);
+                DTM imported = DTM.Import(fileName);
+                dtm.Dispose();
+                dtm = imported;
                 return true;
             }
             catch (System.Exception ex)
@@ -1151,13 +1165,14 @@ namespace CyvaRex
 
             list.Clear();
             string fileName = directoryPath + uid + ".spot";
+            System.IO.StreamReader file = null;
             try
             {
                 // The fields of point are assigned one by one, and each Add boxes a copy, so
                 // reusing the variable across lines does not alias earlier entries.
                 DPoint3d point;
 
-                System.IO.StreamReader file = System.IO.File.OpenText(fileName);
+                file = System.IO.File.OpenText(fileName);
 
                 string line = file.ReadLine();
                 while (line != null)
@@ -1172,13 +1187,18 @@ namespace CyvaRex
                     line = file.ReadLine();
 
                 }  // end while
-
-                file.Close();
             }
             catch (System.Exception ex)
             {
                 string mess = ex.Message;
             }  //  End of "try" for reading in the data
+            finally
+            {
+                if (null != file)
+                {
+                    file.Close();
+                }
+            }
 
         } 
 
@@ -1258,7 +1278,7 @@ namespace CyvaRex
         /// <summary>
         /// This applies the stored tolerances and edge settings, triangulates, refreshes the counts
         /// and bounds, and then saves both files. On a triangulation exception it returns false
-        /// with the message, and nothing is saved.
+        /// with the message, and nothing is saved. If the save fails it returns false.
         /// </summary>
         public bool Triangulate(ref string errorMessage, string directoryPath)
         {
@@ -1299,7 +1319,8 @@ namespace CyvaRex
             // the geometry flag and releases the DTM.
             this.metaDataHasChanged = true;
             this.geometryDataHasChanged = true;
-            this.Save(directoryPath);
+            if (false == this.Save(directoryPath))
+                return false;
             
 
             if (true == loadedFromDisk)

@@ -41,10 +41,16 @@ public class SurfaceList
 				System.Xml.Serialization.XmlSerializer s = 
                     new System.Xml.Serialization.XmlSerializer(surface.GetType());
 				TextReader r = new StreamReader(fileName);
-				// A reader left open if deserialization throws is not closed; the catch only logs
-				// and stops the whole load, leaving the list holding the surfaces read so far.
-				surface = (Surface)s.Deserialize(r);
-				r.Close();
+				// If deserialization throws, the reader is closed and the catch only logs and stops
+				// the whole load, leaving the list holding the surfaces read so far.
+				try
+				{
+					surface = (Surface)s.Deserialize(r);
+				}
+				finally
+				{
+					r.Close();
+				}
                 // Loaded metadata must not carry a model in memory; the model is read from its
                 // .tin file later when an operation needs it.
                 if (surface.GetDTM != null)
@@ -335,6 +341,7 @@ public class SurfaceList
 			return false;
 		}
 
+		bool retVal = true;
 		for (int i = 0; i < list.Count; i++)
 		{
 			Surface s = (Surface)list[i];
@@ -368,14 +375,15 @@ public class SurfaceList
 				{
 					try
 					{
-						// A failed move is only logged and true is still returned, so the surface
-						// may end up with no .tin under its new name.
+						// A failed move is logged and false is returned, since the surface then
+						// has no .tin under its new name.
 						File.Move( oldFileName, newFileName );
 					}
 					catch (Exception e)
 					{
 						string str = e.Message;
 						Console.WriteLine( "RenameSurfaceByName: the file move process failed: {0}", str );
+						retVal = false;
 					}
 				}
 
@@ -383,7 +391,7 @@ public class SurfaceList
 				list.Sort(c);
 			}
 		}
-		return true;
+		return retVal;
 	}
 
 	public bool CopySurfaceByName(string directoryPath, string newName, string newDescription, string oldName)

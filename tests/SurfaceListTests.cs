@@ -99,6 +99,22 @@ namespace CyvaRex.Tests
 
             File.WriteAllText(dir + "broken.tind", "not xml");
             Assert.False(loaded.LoadSurfaceList(dir));
+
+            // A failed write, of the model or of the settings, gives false and leaves the edits unsaved.
+            Surface b = list.GetSurfaceReferenceByName("base");
+            b.AddSpotFeature(new DPoint3d(4, 5, 6), dir);
+            Directory.CreateDirectory(dir + "base.tin");
+            Assert.False(list.SaveSurface(dir, "base"));
+            Assert.True(b.GeometryHasChanged);
+            Directory.Delete(dir + "base.tin");
+            File.Delete(dir + "base.tind");
+            File.CreateSymbolicLink(dir + "base.tind", "/dev/full");
+            Assert.False(list.SaveSurface(dir, "base"));
+            Assert.True(b.GeometryHasChanged && b.MetaDataHasChanged);
+            File.Delete(dir + "base.tind");
+            Assert.True(list.SaveSurface(dir, "base"));
+            b.GetSpotFeatures(ref spots, dir);
+            Assert.Single(spots);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.IO;
 using Bentley.Civil.DTM;
 using Bentley.Geometry;
 using CyvaRex;
@@ -31,6 +32,12 @@ namespace CyvaRex.Tests
             loaded.LoadSurfaceList(dir);
             Assert.Equal(200, loaded.GetSurfaceReferenceByName("Ground").TriangleCount);
             Assert.Equal(105.5, loaded.GetElevationFromSurface(dir, "Ground", 55, 45), 9);
+
+            // A triangulation whose model cannot be saved gives false.
+            Surface top = Plane("Top");
+            Directory.CreateDirectory(dir + "Top.tin");
+            Assert.False(top.Triangulate(ref error, dir));
+            Assert.True(top.GeometryHasChanged);
         }
 
         [Fact]
