@@ -556,12 +556,12 @@ namespace CyvaRex
                         // contour with a single point has no segments and is kept.
                         for(Int32 i = 0; i < (points.Length)-1; i++)
                         {
-                            pLine.XX  = points[i].X;
-                            pLine.YY  = points[i].Y;
-                            pLine.ZZ  = points[i].Z;
-                            pLine2.XX = points[i+1].X;
-                            pLine2.YY = points[i+1].Y;
-                            pLine2.ZZ = points[i+1].Z;
+                            pLine.X  = points[i].X;
+                            pLine.Y  = points[i].Y;
+                            pLine.Z  = points[i].Z;
+                            pLine2.X = points[i+1].X;
+                            pLine2.Y = points[i+1].Y;
+                            pLine2.Z = points[i+1].Z;
                             
                             midPoint.Interpolate(ref pLine,0.5,ref pLine2);
                             DTMDrapedPoint dtmDP = this.dtmInput.DrapePoint(midPoint);

@@ -20,30 +20,18 @@ namespace Bentley.Geometry
         public double X
         {
             get { return x; }
+            set { x = value; }
         }
 
         public double Y
         {
             get { return y; }
+            set { y = value; }
         }
 
         public double Z
         {
             get { return z; }
-        }
-
-        public double XX
-        {
-            set { x = value; }
-        }
-
-        public double YY
-        {
-            set { y = value; }
-        }
-
-        public double ZZ
-        {
             set { z = value; }
         }
 
