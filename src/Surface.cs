@@ -13,26 +13,26 @@ namespace CyvaRex
     #region Surface class
 	public class Surface
 	{
-        const int DRAW_TRIANGLES = 1;
-        const int DRAW_CONTOURS = 2;
-        const int DRAW_BOUNDARIES = 4;
-        const int DRAW_DRAPES = 8;
-        const int DRAW_SURFACEELEVATION = 16;
-        const int DRAW_SPOTELEVATION = 32;
-        const int DRAW_INVALIDSEGMENTS = 64;
-        const int DRAW_INTERIOR = 128;
-        const int DRAW_ISLANDS = 256;
-        const int DRAW_SPOT = 512;
+        const int DRAW_TRIANGLES = SurfaceConstants.TRIANGLES_DISPLAYED;
+        const int DRAW_CONTOURS = SurfaceConstants.CONTOURS_DISPLAYED;
+        const int DRAW_BOUNDARIES = SurfaceConstants.EXTERIOR_BOUNDARIES_DISPLAYED;
+        const int DRAW_DRAPES = SurfaceConstants.BREAKLINES_DISPLAYED;
+        const int DRAW_SURFACEELEVATION = SurfaceConstants.SURFACE_ELEVATIONS_DISPLAYED;
+        const int DRAW_SPOTELEVATION = SurfaceConstants.SPOT_ELEVATIONS_DISPLAYED;
+        const int DRAW_INVALIDSEGMENTS = SurfaceConstants.CROSSING_SEGMENTS_DISPLAYED;
+        const int DRAW_INTERIOR = SurfaceConstants.INTERIOR_BOUNDARIES_DISPLAYED;
+        const int DRAW_ISLANDS = SurfaceConstants.ISLANDS_DISPLAYED;
+        const int DRAW_SPOT = SurfaceConstants.SPOT_FEATURES_DISPLAYED;
 
         /// <summary>
         /// The annotation flags are also single bits, but they form a separate set that is stored
         /// in the annotationNMask fields. The value 8 is not used in this set.
         /// </summary>
-        const int ANNOTATE_SPOT = 1;
-        const int ANNOTATE_BOUNDARIES = 2;
-        const int ANNOTATE_DRAPES = 4;
-        const int ANNOTATE_INTERIOR = 16;
-        const int ANNOTATE_ISLANDS = 32;
+        const int ANNOTATE_SPOT = SurfaceConstants.SPOT_FEATURES_ANNOTATED;
+        const int ANNOTATE_BOUNDARIES = SurfaceConstants.EXTERIOR_BOUNDARIES_ANNOTATED;
+        const int ANNOTATE_DRAPES = SurfaceConstants.BREAKLINES_ANNOTATED;
+        const int ANNOTATE_INTERIOR = SurfaceConstants.INTERIOR_BOUNDARIES_ANNOTATED;
+        const int ANNOTATE_ISLANDS = SurfaceConstants.ISLANDS_ANNOTATED;
 
         /// <summary>
         /// The feature types that SurfaceList.GetDescriptiveFeatureText names, valued as
@@ -50,14 +50,14 @@ namespace CyvaRex
         int uid = 0;
         string name = "";
         string description = "";
-        int surfaceType = 2;
+        int surfaceType = SurfaceConstants.DEFAULT_SURFACE_TYPE;
         bool surfaceIsActive = false;
         bool metaDataHasChanged = false;
         bool geometryDataHasChanged = false;
         double maxTriangleLength = 0.0;
         string triangleColor = "";
-        double pointToPointTolerance = 0.0001;
-        double pointToLineTolerance = 0.0001;
+        double pointToPointTolerance = SurfaceConstants.DEFAULT_PT_TO_PT_TOLERANCE;
+        double pointToLineTolerance = SurfaceConstants.DEFAULT_PT_TO_LINE_TOLERANCE;
         DTMEdgeOption edgeOption = DTMEdgeOption.Both;
         double? minElevation = null;
         double? maxElevation = null;
@@ -417,16 +417,16 @@ namespace CyvaRex
 
             switch (pointOrder)
             {
-                case 1:
+                case SurfaceConstants.POINT_ORDER_NEE:
                     line = yPointStr + " " + xPointStr + " " + zPointStr ;
                     break;
-                case 2:
+                case SurfaceConstants.POINT_ORDER_ENE:
                     line = xPointStr + " " + yPointStr + " " + zPointStr;
                     break;
-                case 3:
+                case SurfaceConstants.POINT_ORDER_INEE:
                     line = id + " " + yPointStr + " " + xPointStr + " " + zPointStr;
                     break;
-                case 4:
+                case SurfaceConstants.POINT_ORDER_IENE:
                     line = id + " " + xPointStr + " " + yPointStr + " " + zPointStr;
                     break;
 
@@ -506,7 +506,7 @@ namespace CyvaRex
             LoadDTMFromDiskIfNecessary(ref dtmInput, directoryPath + name + ".tin");
 
             if (null == dtmInput)
-                return -99999.0;
+                return SurfaceConstants.NULL_ELEVATION;
 
 
             // Drape on the selected surface
@@ -515,12 +515,12 @@ namespace CyvaRex
 
             if (DTMDrapedPointCode.External == dtmDP.Code)
             {
-                return -99999.0;
+                return SurfaceConstants.NULL_ELEVATION;
             }
 
             if (DTMDrapedPointCode.Void == dtmDP.Code)
             {
-                return -99999.0;
+                return SurfaceConstants.NULL_ELEVATION;
             }
 
             return dtmDP.Coordinates.z;

@@ -175,7 +175,7 @@ public class SurfaceList
 	public double GetElevationFromSurface(string directoryPath, string surfaceName, double x, double y)
 	{
 		// -99999 is returned when no surface has the name; callers must treat it as no elevation.
-		double z = -99999;
+		double z = SurfaceConstants.NULL_ELEVATION;
 		for (int i = 0; i < list.Count; i++)
 		{
 			Surface s = (Surface)list[i];
@@ -191,7 +191,7 @@ public class SurfaceList
 	{
 		// Only the first active surface in list order is draped; -99999 is returned when none is
 		// active.
-		double z = -99999;
+		double z = SurfaceConstants.NULL_ELEVATION;
 		for (int i = 0; i < list.Count; i++)
 		{
 			Surface s = (Surface)list[i];
