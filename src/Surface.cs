@@ -191,8 +191,7 @@ namespace CyvaRex
             clipMinorContours = inSurface.clipMinorContours;
             labelMajorContours = inSurface.labelMajorContours;
             maxSlopeAngleForContours = inSurface.maxSlopeAngleForContours;
-            // This reads through the MinorsPerMajor property, which returns the same field.
-            minorsPerMajorContour = inSurface.MinorsPerMajor;
+            minorsPerMajorContour = inSurface.minorsPerMajorContour;
             contourInterval = inSurface.contourInterval;
             contourLabelInterval = inSurface.contourLabelInterval;
             maxSlopePercentageForContours = inSurface.maxSlopePercentageForContours;
@@ -471,10 +470,9 @@ namespace CyvaRex
                 return;
 
             // Drape on the selected surface
-            LineString3d LinearElement;
-            LinearElement = new LineString3d(points);
+            LineString3d linearElement = new LineString3d(points);
 
-            nSection = this.dtmInput.DrapeLinearElement(LinearElement, 0.0);
+            nSection = this.dtmInput.DrapeLinearElement(linearElement, 0.0);
 
             // Display the Profile for this line string
             if (null != nSection && null != nSection.Profile)
@@ -484,10 +482,10 @@ namespace CyvaRex
 
                 while (pointEnumerator.MoveNext())
                 {
-                    DTMDrapedLinearElementPoint Point = pointEnumerator.Current as DTMDrapedLinearElementPoint;
-                    if (Point.Coordinates.z > maxElevation)
+                    DTMDrapedLinearElementPoint drapedPoint = pointEnumerator.Current as DTMDrapedLinearElementPoint;
+                    if (drapedPoint.Coordinates.z > maxElevation)
                     {
-                        maxElevation = Point.Coordinates.z;
+                        maxElevation = drapedPoint.Coordinates.z;
                     }
                 }
             }  // end if non zero profile line
@@ -685,7 +683,7 @@ namespace CyvaRex
             FeaturesBrowsingCriteria crit = new FeaturesBrowsingCriteria();
             FeaturesBrowsingDelegate del  = new FeaturesBrowsingDelegate(BrowseToGetLinearFeatures);
 
-            dtmInput.BrowseFeatures(crit, DTMFeatureType.Void, new FeaturesBrowsingDelegate(BrowseToGetLinearFeatures), list);
+            dtmInput.BrowseFeatures(crit, DTMFeatureType.Void, del, list);
 
             if (loadedFromDisk == true)
             {
@@ -712,7 +710,7 @@ namespace CyvaRex
             FeaturesBrowsingCriteria crit = new FeaturesBrowsingCriteria();
             FeaturesBrowsingDelegate del = new FeaturesBrowsingDelegate(BrowseToGetLinearFeaturesWithIds);
 
-            dtmInput.BrowseFeatures(crit, DTMFeatureType.Void, new FeaturesBrowsingDelegate(BrowseToGetLinearFeaturesWithIds), list);
+            dtmInput.BrowseFeatures(crit, DTMFeatureType.Void, del, list);
 
             if (loadedFromDisk == true)
             {
@@ -737,7 +735,7 @@ namespace CyvaRex
             FeaturesBrowsingCriteria crit = new FeaturesBrowsingCriteria();
             FeaturesBrowsingDelegate del = new FeaturesBrowsingDelegate(BrowseToGetLinearFeatures);
 
-            dtmInput.BrowseFeatures(crit, DTMFeatureType.HullLine, new FeaturesBrowsingDelegate(BrowseToGetLinearFeatures), list);
+            dtmInput.BrowseFeatures(crit, DTMFeatureType.HullLine, del, list);
 
             if (loadedFromDisk == true)
             {
@@ -760,7 +758,7 @@ namespace CyvaRex
             FeaturesBrowsingCriteria crit = new FeaturesBrowsingCriteria();
             FeaturesBrowsingDelegate del = new FeaturesBrowsingDelegate(BrowseToGetLinearFeaturesWithIds);
 
-            dtmInput.BrowseFeatures(crit, DTMFeatureType.HullLine, new FeaturesBrowsingDelegate(BrowseToGetLinearFeaturesWithIds), list);
+            dtmInput.BrowseFeatures(crit, DTMFeatureType.HullLine, del, list);
 
             if (loadedFromDisk == true)
             {
@@ -815,7 +813,7 @@ namespace CyvaRex
 
             CrossingFeaturesBrowsingDelegate del = new CrossingFeaturesBrowsingDelegate(BrowseToGetCrossingFeatures);
 
-            dtmInput.BrowseCrossingFeatures(crit, new CrossingFeaturesBrowsingDelegate(BrowseToGetCrossingFeatures), list);
+            dtmInput.BrowseCrossingFeatures(crit, del, list);
 
             if (loadedFromDisk == true)
             {
@@ -838,7 +836,7 @@ namespace CyvaRex
             FeaturesBrowsingCriteria crit = new FeaturesBrowsingCriteria();
             FeaturesBrowsingDelegate del  = new FeaturesBrowsingDelegate(BrowseToGetLinearFeatures);
 
-             dtmInput.BrowseFeatures(crit, DTMFeatureType.Breakline, new FeaturesBrowsingDelegate(BrowseToGetLinearFeatures), list);
+             dtmInput.BrowseFeatures(crit, DTMFeatureType.Breakline, del, list);
 
              if (loadedFromDisk == true)
              {
@@ -865,7 +863,7 @@ namespace CyvaRex
             FeaturesBrowsingCriteria crit = new FeaturesBrowsingCriteria();
             FeaturesBrowsingDelegate del = new FeaturesBrowsingDelegate(BrowseToGetLinearFeaturesWithIds);
 
-            dtmInput.BrowseFeatures(crit, DTMFeatureType.Breakline, new FeaturesBrowsingDelegate(BrowseToGetLinearFeaturesWithIds), list);
+            dtmInput.BrowseFeatures(crit, DTMFeatureType.Breakline, del, list);
 
             if (loadedFromDisk == true)
             {
@@ -890,7 +888,7 @@ namespace CyvaRex
             FeaturesBrowsingCriteria crit = new FeaturesBrowsingCriteria();
             FeaturesBrowsingDelegate del  = new FeaturesBrowsingDelegate(BrowseToGetLinearFeatures);
 
-             dtmInput.BrowseFeatures(crit, DTMFeatureType.Island, new FeaturesBrowsingDelegate(BrowseToGetLinearFeatures), list);
+             dtmInput.BrowseFeatures(crit, DTMFeatureType.Island, del, list);
 
              if (loadedFromDisk == true)
              {
@@ -913,7 +911,7 @@ namespace CyvaRex
             FeaturesBrowsingCriteria crit = new FeaturesBrowsingCriteria();
             FeaturesBrowsingDelegate del = new FeaturesBrowsingDelegate(BrowseToGetLinearFeaturesWithIds);
 
-            dtmInput.BrowseFeatures(crit, DTMFeatureType.Island, new FeaturesBrowsingDelegate(BrowseToGetLinearFeaturesWithIds), list);
+            dtmInput.BrowseFeatures(crit, DTMFeatureType.Island, del, list);
 
             if (loadedFromDisk == true)
             {
@@ -1092,7 +1090,7 @@ namespace CyvaRex
             FeaturesBrowsingCriteria crit = new FeaturesBrowsingCriteria();
             FeaturesBrowsingDelegate del = new FeaturesBrowsingDelegate(BrowseToGetSpotFeatures);
 
-            dtmInput.BrowseFeatures(crit, DTMFeatureType.Spot, new FeaturesBrowsingDelegate(BrowseToGetSpotFeatures), list);
+            dtmInput.BrowseFeatures(crit, DTMFeatureType.Spot, del, list);
 
             if (loadedFromDisk == true)
             {
@@ -1114,7 +1112,7 @@ namespace CyvaRex
             FeaturesBrowsingCriteria crit = new FeaturesBrowsingCriteria();
             FeaturesBrowsingDelegate del = new FeaturesBrowsingDelegate(BrowseToGetSpotFeaturesWithIds);
 
-            dtmInput.BrowseFeatures(crit, DTMFeatureType.Spot, new FeaturesBrowsingDelegate(BrowseToGetSpotFeaturesWithIds), list);
+            dtmInput.BrowseFeatures(crit, DTMFeatureType.Spot, del, list);
 
             if (loadedFromDisk == true)
             {
@@ -1141,7 +1139,7 @@ namespace CyvaRex
                 DynamicFeaturesBrowsingCriteria crit = new DynamicFeaturesBrowsingCriteria();
                 DynamicFeaturesBrowsingDelegate del = new DynamicFeaturesBrowsingDelegate(BrowseToGetTriangles);
 
-                dtmInput.BrowseDynamicFeatures(crit, DTMDynamicFeatureType.SurfaceElevations, new DynamicFeaturesBrowsingDelegate(BrowseToGetTriangles), list);
+                dtmInput.BrowseDynamicFeatures(crit, DTMDynamicFeatureType.SurfaceElevations, del, list);
             }
             catch (System.Exception ex)
             {
@@ -1346,8 +1344,7 @@ namespace CyvaRex
                  dtmInput = new DTM();
             }
             geometryDataHasChanged = true;
-            DTMFeatureId ourId = dtmInput.AddSpotFeature(points);
-            return ourId;
+            return dtmInput.AddSpotFeature(points);
 
         }  // end AddSpotFeature
 
@@ -1370,8 +1367,7 @@ namespace CyvaRex
                  dtmInput = new DTM();
             }
             geometryDataHasChanged = true;
-            DTMFeatureId ourId = dtmInput.AddSpotFeature(point);
-            return ourId;
+            return dtmInput.AddSpotFeature(point);
 
         }  // end AddSpotFeature
 

@@ -165,8 +165,7 @@ public class SurfaceList
         DPoint3d[] ary = new DPoint3d[inPoints.Count];
         for (int i = 0; i < inPoints.Count; i++)
         {
-            DPoint3d pt = (DPoint3d)inPoints[i];
-            ary[i] = pt;
+            ary[i] = (DPoint3d)inPoints[i];
         }
 
         s.GetProfile( ref nSection, ref maxElevation, directoryPath, ary);
@@ -175,33 +174,29 @@ public class SurfaceList
 	public double GetElevationFromSurface(string directoryPath, string surfaceName, double x, double y)
 	{
 		// -99999 is returned when no surface has the name; callers must treat it as no elevation.
-		double z = SurfaceConstants.NULL_ELEVATION;
 		for (int i = 0; i < list.Count; i++)
 		{
 			Surface s = (Surface)list[i];
 			if (s.Name == surfaceName)
 			{
-				z = s.DrapeToGetElevation(directoryPath, x, y);
-				return z;
+				return s.DrapeToGetElevation(directoryPath, x, y);
 			}
 		}
-		return z;
+		return SurfaceConstants.NULL_ELEVATION;
 	}
    	public double GetElevationFromActiveSurface(string directoryPath, double x, double y)
 	{
 		// Only the first active surface in list order is draped; -99999 is returned when none is
 		// active.
-		double z = SurfaceConstants.NULL_ELEVATION;
 		for (int i = 0; i < list.Count; i++)
 		{
 			Surface s = (Surface)list[i];
             if (s.SurfaceIsActive)
             {
-                z = s.DrapeToGetElevation(directoryPath, x, y);
-                return z;
+                return s.DrapeToGetElevation(directoryPath, x, y);
             }
 		}
-		return z;
+		return SurfaceConstants.NULL_ELEVATION;
 	}
 	
 	public bool Changed()
@@ -352,10 +347,9 @@ public class SurfaceList
 				
 				// The new metadata file is written before the old one is deleted, so a failed
 				// delete leaves two files rather than none.
-				string oldFileName = directoryPath + newName + ".tind";
-				s.SaveMetaData( oldFileName );
+				s.SaveMetaData( directoryPath + newName + ".tind" );
 
-				oldFileName = directoryPath + oldName + ".tind";
+				string oldFileName = directoryPath + oldName + ".tind";
 				if( File.Exists( oldFileName ) )
 				{
 					try
@@ -408,15 +402,15 @@ public class SurfaceList
 			{
 				// The copy gets a fresh uid and is never active, so the rule of at most one active
 				// surface holds.
-				Surface newList = new Surface( s );
-				newList.Name = newName;
-				newList.Description = newDescription;
-				newList.MetaDataHasChanged = true;
-				newList.SurfaceIsActive = false;
-				newList.Uid = GetSurfaceUid();
+				Surface newSurface = new Surface( s );
+				newSurface.Name = newName;
+				newSurface.Description = newDescription;
+				newSurface.MetaDataHasChanged = true;
+				newSurface.SurfaceIsActive = false;
+				newSurface.Uid = GetSurfaceUid();
                 if (s.GetDTM != null)
                 {
-                    newList.GetDTM = s.GetDTM.Clone();
+                    newSurface.GetDTM = s.GetDTM.Clone();
                 }
 
 				string oldFileName = directoryPath + oldName + ".tin";
@@ -436,7 +430,7 @@ public class SurfaceList
 					}
 				}
 
-				list.Add( newList );
+				list.Add( newSurface );
 				
 				CompareByName c = new CompareByName();		
 				list.Sort(c);
@@ -461,8 +455,7 @@ public class SurfaceList
 			{
 				// The Get...MetaData methods return copies, so changes to the result do not reach
 				// the list; use the Get...Reference methods to edit in place.
-				Surface retVal = new Surface( (Surface)list[i] );
-				return retVal;
+				return new Surface( s );
 			}
 		}
 		return null;
@@ -475,8 +468,7 @@ public class SurfaceList
 			Surface s = (Surface)list[i];
 			if (s.Uid == uid)
 			{
-				Surface retVal = new Surface( (Surface)list[i] );
-				return retVal;
+				return new Surface( s );
 			}
 		}
 		return null;
@@ -488,8 +480,7 @@ public class SurfaceList
 		{
 			return null;
 		}
-		Surface retVal = new Surface( (Surface)list[i] );
-		return retVal;
+		return new Surface( (Surface)list[i] );
 	}
 
 	public Surface GetActiveSurfaceReference()
@@ -550,8 +541,7 @@ public class SurfaceList
 		{
 			return null;
 		}
-		Surface retVal = (Surface)list[i];
-		return retVal;
+		return (Surface)list[i];
 	}
 
 	public bool DoesSurfaceNameExist(string name)
@@ -656,7 +646,6 @@ public class SurfaceList
             // geometry even when the first and second names are the same surface.
             newDTM = dtm1.Clone();
             newDTM.Transform(transform);
-            secondSurfRef.GetDTM = new DTM();
             // The destination receives its own clone, which lets the working copy be disposed on
             // the next line without touching what the destination now holds.
             secondSurfRef.GetDTM = newDTM.Clone();
@@ -736,7 +725,6 @@ public class SurfaceList
 			originalPoints = result.NumPointsBefore;
 			destinationPoints = result.NumPointsAfter;
 			
-			destinationSurfRef.GetDTM = new DTM();
 			destinationSurfRef.GetDTM = newDTM.Clone();
 			newDTM.Dispose();
 
@@ -820,7 +808,6 @@ public class SurfaceList
 		try
 		{
 			newDTM.Merge( dtm1 );
-			destinationSurfRef.GetDTM = new DTM();
 			destinationSurfRef.GetDTM = newDTM.Clone();
 			newDTM.Dispose();
 			destinationSurfRef.MetaDataHasChanged = true;
